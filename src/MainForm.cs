@@ -318,7 +318,15 @@ namespace Core
 			object item = m_comboBox.SelectedItem;
 			string text = item.ToString();
 			m_serialPort.PortName = text;
-			m_serialPort.Open();
+			try
+			{
+				m_serialPort.Open();
+			}
+			catch( Exception exception ) when( exception is System.IO.IOException || exception is UnauthorizedAccessException )
+			{
+				// 開けなければ状態欄に知らせる
+				m_statusLabel.Text = string.Format( "ポートを開けません : {0}" , text );
+			}
 		}
 		#endregion
 

@@ -110,6 +110,20 @@ namespace Tests
 			Assert.Equal( "" , Written( 10 ) + Written( 11 ) );
 		}
 
+		[Fact]
+		public void Serial_PortThatCannotOpenIsReported()
+		{
+			Start();
+			// 一覧を作った後で抜かれたポート
+			ComboBox().Items.Add( "/dev/ttyS12" );
+			ComboBox().SelectedItem = "/dev/ttyS12";
+			Assert.Equal( "ポートを開けません : /dev/ttyS12" , Status() );
+
+			ComboBox().SelectedItem = "/dev/ttyS10";
+			Button( "3" ).PerformClick();
+			Assert.True( Wait( () => Written( 10 ) == "3" ) );
+		}
+
 		private void Start()
 		{
 			Application.EnableVisualStyles();
