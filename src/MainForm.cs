@@ -304,7 +304,15 @@ namespace Core
 				object tag = button.Tag;
 				int num = ( int )tag;
 				// Writes the number as ASCII digits with no terminator.
-				m_serialPort.Write( num.ToString() );
+				try
+				{
+					m_serialPort.Write( num.ToString() );
+				}
+				catch( Exception exception ) when( exception is System.IO.IOException || exception is TimeoutException )
+				{
+					// 開いた後で抜かれたら状態欄に知らせる
+					m_statusLabel.Text = string.Format( "ポートに書込めません : {0}" , m_serialPort.PortName );
+				}
 
 				System.Diagnostics.Debug.WriteLine( string.Format( "ボタンがクリックされた : {0}" , num ) );
 			}

@@ -111,13 +111,25 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Serial_PortThatCannotOpenIsReported()
+		public void Serial_PortThatCannotOpenOrWriteIsReported()
 		{
 			Start();
 			// 一覧を作った後で抜かれたポート
 			ComboBox().Items.Add( "/dev/ttyS12" );
 			ComboBox().SelectedItem = "/dev/ttyS12";
 			Assert.Equal( "ポートを開けません : /dev/ttyS12" , Status() );
+
+			// 開いた後で抜かれたポート
+			using( Process device = Process.Start( "socat" , "-u pty,raw,echo=0,link=/dev/ttyS13 /dev/null" ) )
+			{
+				Assert.True( Wait( () => File.Exists( "/dev/ttyS13" ) ) );
+				ComboBox().Items.Add( "/dev/ttyS13" );
+				ComboBox().SelectedItem = "/dev/ttyS13";
+				Process.Start( "kill" , device.Id.ToString() ).WaitForExit();
+				device.WaitForExit();
+			}
+			Button( "3" ).PerformClick();
+			Assert.Equal( "ポートに書込めません : /dev/ttyS13" , Status() );
 
 			ComboBox().SelectedItem = "/dev/ttyS10";
 			Button( "3" ).PerformClick();
