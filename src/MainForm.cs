@@ -18,7 +18,7 @@ namespace Core
 		}
 
 		// 破棄
-		private void dw()
+		private void Release()
 		{
 			if( components != null ) components.Dispose();
 
@@ -366,7 +366,7 @@ namespace Core
 					{
 						// Returning inside try still runs the finally, so base.Dispose(true) is
 						// always reached.
-						dw();
+						Release();
 						return;
 					}
 				}
