@@ -363,19 +363,17 @@ namespace Core
 			{
 				try
 				{
-					{
-						// Returning inside try still runs the finally, so base.Dispose(true) is
-						// always reached.
-						Release();
-						return;
-					}
+					Release();
 				}
 				finally
 				{
 					base.Dispose( true );
 				}
 			}
-			base.Dispose( false );
+			else
+			{
+				base.Dispose( false );
+			}
 		}
 	}
 }
