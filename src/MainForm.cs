@@ -33,16 +33,14 @@ namespace Core
 
 			// 通信ポート一覧を初期化
 			{
-				object[] serialPorts = SerialPort.GetPortNames();
-				m_comboBox.Items.AddRange( serialPorts );
+				m_comboBox.Items.AddRange( SerialPort.GetPortNames() );
 			}
 
 			// 音声認識を開始
 			{
 				m_sapi = new Recognition();
-				IntPtr handle = this.Handle;
 				// On failure the window closes straight away, before the port list is used.
-				if( ! m_sapi.Init( handle , "grammar.xml" ) )
+				if( ! m_sapi.Init( this.Handle , "grammar.xml" ) )
 				{
 					this.Close();
 					return;
@@ -280,11 +278,8 @@ namespace Core
 			m_textBox.AppendText( result + Environment.NewLine );
 
 			// ボタンのクリックイベントを発生させる
-			Button[] buttons = m_button;
-			int count = buttons.Length;
-			for( int i = 0; i < count; ++i )
+			foreach( Button button in m_button )
 			{
-				Button button = buttons[i];
 				// A result that matches no button text is only logged; matching the text of
 				// several buttons clicks each.
 				if( button.Text == result )
@@ -301,8 +296,7 @@ namespace Core
 				// 押されたボタンに割当てられた値をシリアル通信から出力
 				Button button = ( Button )sender;
 				System.Diagnostics.Debug.Assert( m_serialPort.IsOpen , "ポートは開かれている" );
-				object tag = button.Tag;
-				int num = ( int )tag;
+				int num = ( int )button.Tag;
 				// Writes the number as ASCII digits with no terminator.
 				try
 				{
@@ -323,8 +317,7 @@ namespace Core
 			m_serialPort.Close();
 			// Close is called before PortName is set because the name cannot be changed while the
 			// port is open.
-			object item = m_comboBox.SelectedItem;
-			string text = item.ToString();
+			string text = m_comboBox.SelectedItem.ToString();
 			m_serialPort.PortName = text;
 			try
 			{
