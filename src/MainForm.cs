@@ -53,9 +53,8 @@ namespace Core
 
 			switch( message.Msg )
 			{
-				// Message 1024 is the window message handed to Init with this window's handle; it
-				// is passed on to the base handler afterwards.
-				case 1024:
+				// 音声認識の通知
+				case Recognition.m_message:
 				{
 					OnRecognition();
 					break;
@@ -242,15 +241,15 @@ namespace Core
 				{
 					switch( flag )
 					{
-						case 35:
-						case 36:
-						case 43:
+						case Recognition.m_soundStart:
+						case Recognition.m_soundEnd:
+						case Recognition.m_falseRecognition:
 						{
 							break;
 						}
 
 						// 認識
-						case 38:
+						case Recognition.m_recognition:
 						{
 							Recognized();
 							break;

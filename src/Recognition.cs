@@ -6,13 +6,13 @@ namespace SAPI
 	public class Recognition : IDisposable
 	{
 		// 通知するウィンドウメッセージ (WM_USER)
-		private const int m_message = 1024;
+		public const int m_message = 1024;
 
 		// SAPI のイベント番号
-		private const int m_soundStart = 35;
-		private const int m_soundEnd = 36;
-		private const int m_recognition = 38;
-		private const int m_falseRecognition = 43;
+		public const int m_soundStart = 35;
+		public const int m_soundEnd = 36;
+		public const int m_recognition = 38;
+		public const int m_falseRecognition = 43;
 
 		// 認識器を作り、文法を読込んで認識を開始
 		public bool Init( IntPtr hwnd , string grammarPath )

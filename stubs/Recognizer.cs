@@ -88,10 +88,10 @@ namespace SAPI
 				{
 					if( ! m_active ) return;
 
-					Queue( 35 , null );
-					Queue( 36 , null );
-					if( m_phrases.Contains( text ) ) Queue( 38 , text );
-					else Queue( 43 , null );
+					Queue( Recognition.m_soundStart , null );
+					Queue( Recognition.m_soundEnd , null );
+					if( m_phrases.Contains( text ) ) Queue( Recognition.m_recognition , text );
+					else Queue( Recognition.m_falseRecognition , null );
 					Post();
 				}
 			}
