@@ -204,15 +204,13 @@ namespace Core
 				m_button[i] = button;
 				button.AutoEllipsis = true;
 				int j = i / 3;
-				// Buttons form a 3x3 grid, left to right then top to bottom: i=5 gives row j=1,
-				// column 2, so x=232, y=37.
+				// 3x3 の格子に左から右、上から下へ並べる
 				button.Location = new System.Drawing.Point( ( i - j * 3 ) * 110 + 12, j * 25 + 12 );
 				button.Name = "m_button";
 				button.Size = new System.Drawing.Size( 100, 23 );
 				button.TabIndex = 1;
 				int count = i + 1;
-				// Tag is the 1-based number written to the serial port, so the centre button sends
-				// "5".
+				// シリアル通信に出力する 1 から始まる番号
 				button.Tag = count;
 				button.Text = count.ToString();
 				button.UseVisualStyleBackColor = true;
